@@ -11,6 +11,7 @@ using System.Text;
 using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media;
+using SetHeartyCalibration;
 using VelleZo;
 
 namespace BrineTix

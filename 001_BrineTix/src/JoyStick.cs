@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Threading;
+using Tobii.Gaze.Core;
 
 namespace BrineTix
 {
@@ -49,7 +50,7 @@ namespace BrineTix
                 ButtonState[i] = 0;
             }
             Timer = new DispatcherTimer();
-            Timer.Interval = new TimeSpan(100);
+            Timer.Interval = TimeSpan.FromMilliseconds(100);
             Timer.Tick += Timer_Tick;
             Timer.Start();
             return true;

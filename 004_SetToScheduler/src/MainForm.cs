@@ -25,11 +25,7 @@ namespace SetToScheduler
             TaskScheduler.ITaskService _taskService = null;
             try
             {
-                // The created instance is cast to TaskScheduler, so this CLSID must stay the one
-                // that class is registered under.
-                var clsid = new Guid("0F87369F-A4E5-4CFC-BD3E-73E6154572DD");
-                var _type = Marshal.GetTypeFromCLSID(clsid);
-                _taskService = (TaskScheduler.TaskScheduler)Activator.CreateInstance(_type);
+                _taskService = new TaskScheduler.TaskScheduler();
                 // Passing missing arguments connects to the local scheduler as the current user.
                 _taskService.Connect(Type.Missing, Type.Missing, Type.Missing, Type.Missing);
                 TaskScheduler.ITaskFolder _folder = null;
@@ -64,27 +60,27 @@ namespace SetToScheduler
                                 }
                                 finally
                                 {
-                                    if (t != null)
+                                    if (t != null && Marshal.IsComObject(t))
                                         Marshal.ReleaseComObject(t);
                                 }
                             }
                         }
                         finally
                         {
-                            if (_taskCollect != null)
+                            if (_taskCollect != null && Marshal.IsComObject(_taskCollect))
                                 Marshal.ReleaseComObject(_taskCollect);
                         }
                     }
                 }
                 finally
                 {
-                    if (_folder != null)
+                    if (_folder != null && Marshal.IsComObject(_folder))
                         Marshal.ReleaseComObject(_folder);
                 }
             }
             finally
             {
-                if (_taskService != null)
+                if (_taskService != null && Marshal.IsComObject(_taskService))
                     Marshal.ReleaseComObject(_taskService);
             }
             return ret;
@@ -140,9 +136,7 @@ namespace SetToScheduler
             try
             {
                 // タスクを登録する際のパラメータを
-                var clsid = new Guid("0F87369F-A4E5-4CFC-BD3E-73E6154572DD");
-                var _type = Marshal.GetTypeFromCLSID(clsid);
-                _taskService = (TaskScheduler.TaskScheduler)Activator.CreateInstance(_type);
+                _taskService = new TaskScheduler.TaskScheduler();
 
                 // タスクスケジューラに接続
                 _taskService.Connect(null, null, null, null);
@@ -209,9 +203,9 @@ namespace SetToScheduler
             }
             finally
             {
-                if (_taskService != null)
+                if (_taskService != null && Marshal.IsComObject(_taskService))
                     Marshal.ReleaseComObject(_taskService);
-                if (_folder != null)
+                if (_folder != null && Marshal.IsComObject(_folder))
                     Marshal.ReleaseComObject(_folder);
             }
         }
@@ -228,9 +222,7 @@ namespace SetToScheduler
             try
             {
                 // タスクを登録する際のパラメータを
-                var clsid = new Guid("0F87369F-A4E5-4CFC-BD3E-73E6154572DD");
-                var _type = Marshal.GetTypeFromCLSID(clsid);
-                _taskService = (TaskScheduler.TaskScheduler)Activator.CreateInstance(_type);
+                _taskService = new TaskScheduler.TaskScheduler();
 
                 // タスクスケジューラに接続
                 _taskService.Connect(null, null, null, null);
@@ -245,9 +237,9 @@ namespace SetToScheduler
             }
             finally
             {
-                if (_taskService != null)
+                if (_taskService != null && Marshal.IsComObject(_taskService))
                     Marshal.ReleaseComObject(_taskService);
-                if (_folder != null)
+                if (_folder != null && Marshal.IsComObject(_folder))
                     Marshal.ReleaseComObject(_folder);
             }
         }
