@@ -114,7 +114,8 @@ namespace SetHeartyCalibration
 
             // Relative program name, resolved from the current working directory or the search
             // path.
-            Process.Start(@"BrineTix.exe", CData.AldeZoFolder + "\\設定後.calData");
+            // The path is quoted, so a Documents folder with spaces stays one argument.
+            Process.Start(@"BrineTix.exe", "\"" + CData.AldeZoFolder + "\\設定後.calData\"");
 
             this.Close();
         }

@@ -188,32 +188,38 @@ int64_t waveOutOpen(Device **phwo, uint32_t id, const WAVEFORMATEX *fmt, WaveOut
     return MMSYSERR_NOERROR;
 }
 
-int64_t waveOutPrepareHeader(Device *d, WAVEHDR *hdr, uint32_t size)
+static int64_t check_header(Device *d, WAVEHDR *hdr, uint32_t size)
 {
     if (d == NULL)
         return MMSYSERR_INVALHANDLE;
     if (hdr == NULL || size < sizeof(WAVEHDR))
         return MMSYSERR_INVALPARAM;
+    return MMSYSERR_NOERROR;
+}
+
+int64_t waveOutPrepareHeader(Device *d, WAVEHDR *hdr, uint32_t size)
+{
+    int64_t err = check_header(d, hdr, size);
+    if (err != MMSYSERR_NOERROR)
+        return err;
     hdr->dwFlags |= WHDR_PREPARED;
     return MMSYSERR_NOERROR;
 }
 
 int64_t waveOutUnprepareHeader(Device *d, WAVEHDR *hdr, uint32_t size)
 {
-    if (d == NULL)
-        return MMSYSERR_INVALHANDLE;
-    if (hdr == NULL || size < sizeof(WAVEHDR))
-        return MMSYSERR_INVALPARAM;
+    int64_t err = check_header(d, hdr, size);
+    if (err != MMSYSERR_NOERROR)
+        return err;
     hdr->dwFlags &= ~WHDR_PREPARED;
     return MMSYSERR_NOERROR;
 }
 
 int64_t waveOutWrite(Device *d, WAVEHDR *hdr, uint32_t size)
 {
-    if (d == NULL)
-        return MMSYSERR_INVALHANDLE;
-    if (hdr == NULL || size < sizeof(WAVEHDR))
-        return MMSYSERR_INVALPARAM;
+    int64_t err = check_header(d, hdr, size);
+    if (err != MMSYSERR_NOERROR)
+        return err;
     if (!(hdr->dwFlags & WHDR_PREPARED))
         return WAVERR_UNPREPARED;
     pthread_mutex_lock(&d->lock);
