@@ -62,6 +62,7 @@ namespace Tests
         {
             System.Type cdata = typeof(COptionFile).Assembly.GetType("SetHeartyCalibration.CData");
             string folder = (string)cdata.GetProperty("ImageFolder").GetValue(null);
+            Assert.StartsWith(Path.GetTempPath(), folder);
             Directory.CreateDirectory(folder);
             foreach (string f in Directory.GetFiles(folder)) File.Delete(f);
             File.WriteAllText(folder + @"\CalibrationImage0000.png", "");

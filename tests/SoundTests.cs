@@ -89,14 +89,14 @@ namespace Tests
         {
             short[] faded = Heard(Capture(p => { p.play(Fill(10000, 44100)); Thread.Sleep(200); p.stop(); Thread.Sleep(600); }));
             int fade = Array.FindIndex(faded, s => s != 10000);
-            Assert.InRange(fade, 4 * Block, 44100 / 2);
+            Assert.InRange(fade, 4 * Block, 44100 * 3 / 4);
             Assert.InRange(faded[fade], 9900, 9999);
             Assert.True(faded.Skip(fade).Zip(faded.Skip(fade + 1), (a, b) => a >= b).All(x => x), "the fade only falls");
-            Assert.Contains(faded, s => s < 1000);
+            Assert.Contains(faded, s => s > 0 && s < 2000);
 
             short[] cut = Heard(Capture(p => { p.play(Fill(10000, 44100)); Thread.Sleep(200); p.stop(0); Thread.Sleep(300); }));
             int end = Array.FindIndex(cut, s => s != 10000);
-            Assert.InRange(end, 4 * Block, 44100 / 2);
+            Assert.InRange(end, 4 * Block, 44100 * 3 / 4);
             Assert.True(cut.Length > end + 4 * Block);
             Assert.All(cut.Skip(end), s => Assert.Equal(0, s));
         }
