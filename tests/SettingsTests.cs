@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text;
 using SetHeartyCalibration;
@@ -31,6 +32,24 @@ namespace Tests
             Assert.False(loaded.GetValue("Batch", true));
             Assert.Equal(3, loaded.GetValue("MoveInterval", 2));
             Assert.Equal("山田", loaded.GetValue("Author", ""));
+        }
+
+        [Fact]
+        public void OptionFileSavesToAPlainFileNameInTheWorkingFolder()
+        {
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            try
+            {
+                COptionFile file = new COptionFile();
+                file.SetValue("MoveInterval", 3);
+                file.Save("設定後.calData");
+                Assert.Equal(new[] { "MoveInterval\t3" }, File.ReadAllLines("設定後.calData", Encoding.GetEncoding(932)));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
         }
 
         [Fact]

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using myPlaySoundDll;
 using Xunit;
 
@@ -20,10 +22,29 @@ namespace Tests
             myWavPlayer player = new myWavPlayer(useWasapiExclusive: useWasapi);
             play(player);
             player.finishPlayer();
+            return Samples(fn);
+        }
+
+        private static short[] Samples(string fn)
+        {
             byte[] bytes = File.ReadAllBytes(fn);
             short[] samples = new short[bytes.Length / 2];
             Buffer.BlockCopy(bytes, 0, samples, 0, samples.Length * 2);
             return samples;
+        }
+
+        /// <summary>myWavPlayer's wave output, which is internal to myPlaySoundDll.</summary>
+        private static readonly Type WavOut = typeof(myWavPlayer).Assembly.GetType("mywin32wavOut.win32wavOut");
+
+        private static object NewWavOut(string capture)
+        {
+            Environment.SetEnvironmentVariable("WINMM_CAPTURE", capture);
+            return Activator.CreateInstance(WavOut, 3);
+        }
+
+        private static void Call(object wavOut, string method)
+        {
+            Assert.True(Task.Run(() => WavOut.GetMethod(method).Invoke(wavOut, null)).Wait(2000), method + " returns");
         }
 
         private static short[] Repeat(params short[][] parts)
@@ -107,6 +128,52 @@ namespace Tests
             short[] clip = Fill(1234, 2000);
             short[] capture = Capture(p => { p.play(clip); Thread.Sleep(300); }, useWasapi: true);
             Assert.Equal(clip, Heard(capture).Take(clip.Length));
+        }
+
+        [Fact]
+        public void PlayStartsAfterAStopBeforeAnyPlayOrASecondStop()
+        {
+            string fn = Path.GetTempFileName();
+            object wavOut = NewWavOut(fn);
+            Call(wavOut, "stop");
+            Call(wavOut, "samplePlay");
+            Thread.Sleep(200);
+            Call(wavOut, "stop");
+            int heard = Samples(fn).Length;
+            Call(wavOut, "stop");
+            Call(wavOut, "samplePlay");
+            Thread.Sleep(200);
+            Call(wavOut, "stop");
+            Assert.Contains(Samples(fn).Skip(heard), s => s != 0);
+        }
+
+        /// <summary>Blocks of another length, from the callback that refills a done buffer and from a later play.</summary>
+        [Fact]
+        public void BlocksOfAnotherLengthAreHeardFromTheCallbackAndFromALaterPlay()
+        {
+            string fn = Path.GetTempFileName();
+            object wavOut = NewWavOut(fn);
+            Call(wavOut, "samplePlay");
+            SetNextData(wavOut, 20000, 2000);
+            Thread.Sleep(500);
+            Call(wavOut, "stop");
+            SetNextData(wavOut, 30000, 1500);
+            Call(wavOut, "play");
+            Thread.Sleep(300);
+            Call(wavOut, "stop");
+
+            short[] capture = Samples(fn);
+            int start = Array.IndexOf(capture, (short)30000);
+            Assert.Contains((short)20000, capture.Take(start));
+            Assert.True(capture.Length - start >= 4 * 1500, "the three queued blocks and one refilled");
+            Assert.All(capture.Skip(start), s => Assert.Equal(30000, s));
+        }
+
+        private static void SetNextData(object wavOut, short value, int length)
+        {
+            FieldInfo next = WavOut.GetField("m_makeNextData");
+            Func<short[]> block = () => Fill(value, length);
+            next.SetValue(wavOut, Delegate.CreateDelegate(next.FieldType, block.Target, block.Method));
         }
     }
 }

@@ -119,7 +119,7 @@ namespace SetHeartyCalibration
         int p = 8;
 
         [DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
+        internal static extern bool DeleteObject(IntPtr hObject);
 
         /*!
         \if lang_eq_ja
@@ -395,7 +395,8 @@ namespace SetHeartyCalibration
         public void SelectUseImage(int n)
         {
             string filenm = UseImageList[n].FileName;
-            UsedCaribrationImageFiles.Remove(filenm);
+            // Matched ignoring case, as the lists are built.
+            UsedCaribrationImageFiles.RemoveAll(s1 => s1.ToUpperInvariant() == filenm.ToUpperInvariant());
             SetUseCalibrationImageFiles();
             SetWaitCalibrationImageFiles();
         }
@@ -430,8 +431,9 @@ namespace SetHeartyCalibration
         {
             get
             {
-                // Every file in the folder is listed, whatever its extension.
-                return Directory.GetFiles(CData.ImageFolder, "*.*");
+                // Only .png files are listed: the images are saved as .png, and the used list is
+                // rebuilt from base names as .png paths.
+                return Directory.GetFiles(CData.ImageFolder, "*.png");
             }
         }
         /*!

@@ -116,7 +116,8 @@ namespace SetHeartyCalibration
                 System.IO.Directory.Delete(fn);
             }
 
-            if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(fn)))
+            // A plain file name has no folder part to create.
+            if (System.IO.Path.GetDirectoryName(fn) != "" && !System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(fn)))
             {
 
                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(fn));

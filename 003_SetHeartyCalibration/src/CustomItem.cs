@@ -34,8 +34,9 @@ namespace SetHeartyCalibration
                     // A failed conversion still returns an Image, with no Source.
                     img = null;
                 } finally {
-                    // Runs whether or not the conversion succeeds.
+                    // Runs whether or not the conversion succeeds, and frees the GDI handle too.
                     bmp.Dispose();
+                    COptionData.DeleteObject(ip);
                 }
                 Image imgobj = new Image { Source = img };
                 return imgobj;

@@ -117,6 +117,7 @@ public class EditImageData : INotifyPropertyChanged
                 Bitmap bm2 = new Bitmap(OrgSize,OrgSize);
                 Graphics gr = Graphics.FromImage(bm2);
                 gr.DrawImage(bm, rect, rect, GraphicsUnit.Pixel);
+                gr.Dispose();
                 // Disposing here releases the source file, so callers can delete it right after
                 // assignment.
                 bm.Dispose();
@@ -137,6 +138,7 @@ public class EditImageData : INotifyPropertyChanged
                 finally
                 {
                     bm2.Dispose();
+                    COptionData.DeleteObject(bmHandle);
                 }
 
                 // Lets CalibrationImage and isOKEnabled be read again.
@@ -239,7 +241,7 @@ public class EditImageData : INotifyPropertyChanged
         /// <summary>
         /// Renders the canvas into a file. When sansyou is true it goes to the reference image,
         /// otherwise to a new image name. A point of (-1,-1) keeps the current transparent colour.
-        /// Returns the path written.
+        /// Returns the path written, or an empty string when no new image name is free.
         /// </summary>
         public string SaveImage(Canvas MyCanvas,bool sansyou, System.Windows.Point pt)
         {
@@ -290,6 +292,11 @@ public class EditImageData : INotifyPropertyChanged
 
                     // using ブロックを抜けるときに自動でクローズしてくれる。
                 }
+            }
+            else
+            {
+                // 空いているファイル名がなければ、何も保存しない
+                return fileName;
             }
 
             // 背景透過処理に続いて、この場合だけ、もう一度PNG画像を書き込み直す。
@@ -388,6 +395,7 @@ public class EditImageData : INotifyPropertyChanged
                     System.Drawing.Bitmap bm2 = new System.Drawing.Bitmap(OrgSize, OrgSize);
                     System.Drawing.Graphics gr = Graphics.FromImage(bm2);
                     gr.DrawImage(bm, rect, rect, GraphicsUnit.Pixel);
+                    gr.Dispose();
                     // Releasing the reference file lets a later SaveImage overwrite it.
                     bm.Dispose();
                     IntPtr bmHandle;
@@ -404,6 +412,7 @@ public class EditImageData : INotifyPropertyChanged
                     finally
                     {
                         bm2.Dispose();
+                        COptionData.DeleteObject(bmHandle);
                     }
                     return NewImageSource;
                 }

@@ -60,12 +60,13 @@ namespace SetHeartyCalibration
         /// </summary>
         private void Window_PreviewDragOver(object sender, DragEventArgs e)
         {
+            // Defaults to no effect so every rejected case, data that is no file too, falls
+            // through to None.
+            e.Effects = DragDropEffects.None;
+
             if (e.Data.GetDataPresent(DataFormats.FileDrop, true))
             {
                 var dropFileList = (string[])e.Data.GetData(DataFormats.FileDrop);
-
-                // Defaults to no effect so every rejected case falls through to None.
-                e.Effects = DragDropEffects.None;
 
                 if (dropFileList.Length == 1)
                 {

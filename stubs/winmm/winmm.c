@@ -12,7 +12,10 @@
  * myWavPlayer reaches is win32wavOut's finalizer, and Mono holds a callback
  * delegate's target by a weak handle that is cleared before finalizers run, so
  * that callback would run with a null this and end the process.
- * The structures are laid out as the C# declarations lay them out.
+ * A waveOut function called inside the callback, which the platform forbids
+ * (it may deadlock there), returns MMSYSERR_HANDLEBUSY and does nothing.
+ * Types and structures follow winmm's documented ones: MMRESULT is 32 bits,
+ * DWORD_PTR fields and arguments are pointer-sized, mmsystem.h packs to 1 byte.
  */
 #include <errno.h>
 #include <pthread.h>
@@ -27,6 +30,7 @@
 #define MMSYSERR_INVALHANDLE 5
 #define MMSYSERR_NOMEM 7
 #define MMSYSERR_INVALPARAM 11
+#define MMSYSERR_HANDLEBUSY 12
 #define WAVERR_UNPREPARED 34
 #define WAVE_MAPPER 0xFFFFFFFFu
 #define CALLBACK_TYPEMASK 0x00070000u
@@ -38,15 +42,18 @@
 #define MM_WOM_DONE 957
 #define MAX_QUEUE 256
 
-typedef struct {
-    void *lpData;
+typedef uint32_t MMRESULT;
+
+#pragma pack(push, 1)
+typedef struct wavehdr_tag {
+    char *lpData;
     uint32_t dwBufferLength;
     uint32_t dwBytesRecorded;
-    uint32_t dwUser;
+    uintptr_t dwUser;
     uint32_t dwFlags;
     uint32_t dwLoops;
-    void *lpNext;
-    uint32_t reserved;
+    struct wavehdr_tag *lpNext;
+    uintptr_t reserved;
 } WAVEHDR;
 
 typedef struct {
@@ -66,15 +73,17 @@ typedef struct {
     char szPname[32];
     uint32_t dwFormats;
     uint16_t wChannels;
+    uint16_t wReserved1;
     uint32_t dwSupport;
 } WAVEOUTCAPS;
+#pragma pack(pop)
 
-typedef void (*WaveOutProc)(void *hwo, int32_t msg, int32_t user, WAVEHDR *hdr, int32_t param2);
+typedef void (*WaveOutProc)(void *hwo, uint32_t msg, uintptr_t instance, uintptr_t param1, uintptr_t param2);
 
 typedef struct {
     WAVEFORMATEX fmt;
     WaveOutProc proc;
-    int32_t user;
+    uintptr_t user;
     char *capture;
     pthread_t thread;
     pthread_mutex_t lock;
@@ -85,10 +94,15 @@ typedef struct {
     int running, joinable, closing;
 } Device;
 
-static void notify(Device *d, int32_t msg, WAVEHDR *hdr)
+static __thread int in_callback;
+
+static void notify(Device *d, uint32_t msg, WAVEHDR *hdr)
 {
-    if (d->proc != NULL)
-        d->proc(d, msg, d->user, hdr, 0);
+    if (d->proc != NULL) {
+        in_callback = 1;
+        d->proc(d, msg, d->user, (uintptr_t)hdr, 0);
+        in_callback = 0;
+    }
 }
 
 static void hand_back(Device *d, WAVEHDR *hdr)
@@ -148,7 +162,7 @@ uint32_t waveOutGetNumDevs(void)
     return 1;
 }
 
-int64_t waveOutGetDevCaps(uint32_t id, WAVEOUTCAPS *caps, uint32_t size)
+MMRESULT waveOutGetDevCaps(uint32_t id, WAVEOUTCAPS *caps, uint32_t size)
 {
     WAVEOUTCAPS c;
     if (id != 0 && id != WAVE_MAPPER)
@@ -162,7 +176,7 @@ int64_t waveOutGetDevCaps(uint32_t id, WAVEOUTCAPS *caps, uint32_t size)
     return MMSYSERR_NOERROR;
 }
 
-int64_t waveOutOpen(Device **phwo, uint32_t id, const WAVEFORMATEX *fmt, WaveOutProc proc, intptr_t instance, uint32_t flags)
+MMRESULT waveOutOpen(Device **phwo, uint32_t id, const WAVEFORMATEX *fmt, WaveOutProc proc, uintptr_t instance, uint32_t flags)
 {
     Device *d;
     pthread_condattr_t attr;
@@ -176,7 +190,7 @@ int64_t waveOutOpen(Device **phwo, uint32_t id, const WAVEFORMATEX *fmt, WaveOut
         return MMSYSERR_NOMEM;
     d->fmt = *fmt;
     d->proc = (flags & CALLBACK_TYPEMASK) == CALLBACK_FUNCTION ? proc : NULL;
-    d->user = (int32_t)instance;
+    d->user = instance;
     d->capture = capture != NULL && *capture != '\0' ? strdup(capture) : NULL;
     pthread_mutex_init(&d->lock, NULL);
     pthread_condattr_init(&attr);
@@ -188,36 +202,44 @@ int64_t waveOutOpen(Device **phwo, uint32_t id, const WAVEFORMATEX *fmt, WaveOut
     return MMSYSERR_NOERROR;
 }
 
-static int64_t check_header(Device *d, WAVEHDR *hdr, uint32_t size)
+static MMRESULT check_handle(Device *d)
 {
-    if (d == NULL)
-        return MMSYSERR_INVALHANDLE;
+    if (in_callback)
+        return MMSYSERR_HANDLEBUSY;
+    return d == NULL ? MMSYSERR_INVALHANDLE : MMSYSERR_NOERROR;
+}
+
+static MMRESULT check_header(Device *d, WAVEHDR *hdr, uint32_t size)
+{
+    MMRESULT err = check_handle(d);
+    if (err != MMSYSERR_NOERROR)
+        return err;
     if (hdr == NULL || size < sizeof(WAVEHDR))
         return MMSYSERR_INVALPARAM;
     return MMSYSERR_NOERROR;
 }
 
-int64_t waveOutPrepareHeader(Device *d, WAVEHDR *hdr, uint32_t size)
+MMRESULT waveOutPrepareHeader(Device *d, WAVEHDR *hdr, uint32_t size)
 {
-    int64_t err = check_header(d, hdr, size);
+    MMRESULT err = check_header(d, hdr, size);
     if (err != MMSYSERR_NOERROR)
         return err;
     hdr->dwFlags |= WHDR_PREPARED;
     return MMSYSERR_NOERROR;
 }
 
-int64_t waveOutUnprepareHeader(Device *d, WAVEHDR *hdr, uint32_t size)
+MMRESULT waveOutUnprepareHeader(Device *d, WAVEHDR *hdr, uint32_t size)
 {
-    int64_t err = check_header(d, hdr, size);
+    MMRESULT err = check_header(d, hdr, size);
     if (err != MMSYSERR_NOERROR)
         return err;
     hdr->dwFlags &= ~WHDR_PREPARED;
     return MMSYSERR_NOERROR;
 }
 
-int64_t waveOutWrite(Device *d, WAVEHDR *hdr, uint32_t size)
+MMRESULT waveOutWrite(Device *d, WAVEHDR *hdr, uint32_t size)
 {
-    int64_t err = check_header(d, hdr, size);
+    MMRESULT err = check_header(d, hdr, size);
     if (err != MMSYSERR_NOERROR)
         return err;
     if (!(hdr->dwFlags & WHDR_PREPARED))
@@ -241,12 +263,13 @@ int64_t waveOutWrite(Device *d, WAVEHDR *hdr, uint32_t size)
     return MMSYSERR_NOERROR;
 }
 
-int64_t waveOutReset(Device *d)
+MMRESULT waveOutReset(Device *d)
 {
     WAVEHDR *taken[MAX_QUEUE];
     int n, i;
-    if (d == NULL)
-        return MMSYSERR_INVALHANDLE;
+    MMRESULT err = check_handle(d);
+    if (err != MMSYSERR_NOERROR)
+        return err;
     pthread_mutex_lock(&d->lock);
     n = d->count;
     for (i = 0; i < n; i++)
@@ -261,10 +284,11 @@ int64_t waveOutReset(Device *d)
     return MMSYSERR_NOERROR;
 }
 
-int64_t waveOutClose(Device *d)
+MMRESULT waveOutClose(Device *d)
 {
-    if (d == NULL)
-        return MMSYSERR_INVALHANDLE;
+    MMRESULT err = check_handle(d);
+    if (err != MMSYSERR_NOERROR)
+        return err;
     pthread_mutex_lock(&d->lock);
     d->closing = 1;
     pthread_cond_signal(&d->cond);

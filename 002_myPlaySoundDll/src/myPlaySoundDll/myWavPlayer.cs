@@ -156,6 +156,7 @@ namespace myPlaySoundDll
                         // Any WASAPI failure leaves wasapiout null, so the block below falls back
                         // to wave output.
                         this.wasapiOn = false;
+                        wasapiout?.Dispose();
                         wasapiout = null;
                     }
                     
@@ -208,12 +209,16 @@ namespace myPlaySoundDll
             else
                 a = (1.0 / 44100.0) / T;
            
-            long startCount = playCount;
-            // Runs over the whole ring without taking _locker, so it can overlap with nextWave.
-            for (int i = 0; i < longBuf.Length; i++)
+            // Runs over the whole ring under _locker, so nextWave cannot zero a sample between its
+            // read and its write here.
+            lock (this._locker)
             {
-                    localvol = localvol - (localvol * a);
-                    longBuf[(startCount + i) % longBuf.Length] = (short)(localvol * longBuf[(startCount + i) % longBuf.Length]);
+                long startCount = playCount;
+                for (int i = 0; i < longBuf.Length; i++)
+                {
+                        localvol = localvol - (localvol * a);
+                        longBuf[(startCount + i) % longBuf.Length] = (short)(localvol * longBuf[(startCount + i) % longBuf.Length]);
+                }
             }
            
         }
@@ -277,7 +282,10 @@ namespace myPlaySoundDll
             mywin32wavOut.win32wavOut.WAVEFORMATEX lpwfx = new mywin32wavOut.win32wavOut.WAVEFORMATEX();
             short[] lpData = new short[0];
             string lplabel = "";
-            this.wavFileOpen(str, ref lpwfx, ref lpData, ref lplabel);
+            if (!this.wavFileOpen(str, ref lpwfx, ref lpData, ref lplabel))
+            {
+                return;
+            }
 
             if (lpwfx.nSamplesPerSec != samplingFreq /*44100 Hz*/
                 || lpwfx.wBitsPerSample != 16 || lpwfx.nChannels != 1)
@@ -406,6 +414,8 @@ namespace myPlaySoundDll
                 byte[] wavBinaryArray = new byte[fileStream.Length];
 
                 fileStream.Read(wavBinaryArray, 0, (int)(fileStream.Length));
+                // Closed at once, so a file too short for the checks below is not left open.
+                fileStream.Close();
                 long num = 0L;
 
 

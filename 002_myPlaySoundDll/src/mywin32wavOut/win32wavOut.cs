@@ -31,6 +31,7 @@ namespace mywin32wavOut
         private IntPtr hWaveOut;
         private win32wavOut.WAVEHDR[] waveHdr;
         private IntPtr[] lpWaveHdr;
+        private readonly object _locker = new object();
 
 
 
@@ -57,7 +58,7 @@ namespace mywin32wavOut
             MM_WIM_DATA
         }
 
-        public enum MMRESULT : long
+        public enum MMRESULT : uint
         {
             MMSYSERR_NOERROR,      /* no error */
             MMSYSERR_ERROR,        /* unspecified error */
@@ -94,7 +95,7 @@ namespace mywin32wavOut
             CALLBACK_FUNCTION = 0x00030000,    /* dwCallback is a FARPROC */
         }
 
-        private delegate void WaveOutProc(IntPtr hdrvr, WaveFormMessage uMsg, int dwUser, IntPtr wavhdr, int dwParam2); //WaveOutProc()
+        private delegate void WaveOutProc(IntPtr hdrvr, WaveFormMessage uMsg, IntPtr dwUser, IntPtr wavhdr, IntPtr dwParam2); //WaveOutProc()
 
 
         public struct WAVEHDR
@@ -102,11 +103,11 @@ namespace mywin32wavOut
             public System.IntPtr lpData;
             public uint dwBufferLength;
             public uint dwBytesRecorded;
-            public uint dwUser;
+            public System.IntPtr dwUser;
             public uint dwFlags;
             public uint dwLoops;
             public System.IntPtr lpNext;
-            public uint reserved;
+            public System.IntPtr reserved;
         }
 
         public struct WAVEOUTCAPS
@@ -197,13 +198,21 @@ namespace mywin32wavOut
         }
 
         /// <summary>
-        /// flgBusy stays set until the callback finds every header done; play spins until then.
+        /// flgBusy stays set until every header is done; play spins until then. With nothing
+        /// queued the reset brings no done callback, so the check after it clears the flag.
         /// </summary>
         public void stop()
         {
-            this.flgBusy = true;
-            this.flgStop = true;
-            waveOutReset(this.hWaveOut);
+            lock (this._locker)
+            {
+                this.flgBusy = true;
+                this.flgStop = true;
+                waveOutReset(this.hWaveOut);
+                if (this.hWaveOut == System.IntPtr.Zero || Array.TrueForAll(this.lpWaveHdr, p => ((win32wavOut.WAVEHDR)Marshal.PtrToStructure(p, typeof(win32wavOut.WAVEHDR))).dwFlags == 3u))
+                {
+                    this.flgBusy = false;
+                }
+            }
         }
 
         /// <summary>
@@ -232,19 +241,36 @@ namespace mywin32wavOut
             {
             }
             while (this.flgBusy);
-            for (int i = 0; i < this.waveHdr.Length; i++)
+            lock (this._locker)
             {
-                this.setLpDataToWAVEHDR(ref this.waveHdr[i], this.m_makeNextData());
-                this.waveHdr[i].dwFlags = 0u;
-                this.waveHdr[i].dwLoops = 0u;
-            }
-            if (this.hWaveOut == System.IntPtr.Zero)
-            {
-                this.m_BufferProc = new win32wavOut.WaveOutProc(this.WaveOutProcCallback);
-                // 196608 is CALLBACK_FUNCTION (0x30000). The delegate is kept in m_BufferProc so
-                // it is not collected while winmm still calls it.
-                waveOutOpen(ref this.hWaveOut, this.selectedDevice, ref this.wfe, this.m_BufferProc, System.IntPtr.Zero, 196608u);//CALLBACK_FUNCTION
-                waveOutReset(this.hWaveOut);
+                if (this.hWaveOut != System.IntPtr.Zero)
+                {
+                    // On a reused handle the reset brings every header back before any buffer is
+                    // refilled; its done messages are skipped by the callback and do not refill.
+                    this.flgStop = true;
+                    waveOutReset(this.hWaveOut);
+                }
+                for (int i = 0; i < this.waveHdr.Length; i++)
+                {
+                    if (this.lpWaveHdr[i] != System.IntPtr.Zero)
+                    {
+                        // The callback refills the unmanaged copy, so it is read back, and
+                        // unprepared before its buffer may be replaced.
+                        this.waveHdr[i] = (win32wavOut.WAVEHDR)Marshal.PtrToStructure(this.lpWaveHdr[i], typeof(win32wavOut.WAVEHDR));
+                        waveOutUnprepareHeader(this.hWaveOut, this.lpWaveHdr[i], (uint)Marshal.SizeOf(typeof(win32wavOut.WAVEHDR)));
+                    }
+                    this.setLpDataToWAVEHDR(ref this.waveHdr[i], this.m_makeNextData());
+                    this.waveHdr[i].dwFlags = 0u;
+                    this.waveHdr[i].dwLoops = 0u;
+                }
+                if (this.hWaveOut == System.IntPtr.Zero)
+                {
+                    this.m_BufferProc = new win32wavOut.WaveOutProc(this.WaveOutProcCallback);
+                    // 196608 is CALLBACK_FUNCTION (0x30000). The delegate is kept in m_BufferProc so
+                    // it is not collected while winmm still calls it.
+                    waveOutOpen(ref this.hWaveOut, this.selectedDevice, ref this.wfe, this.m_BufferProc, System.IntPtr.Zero, 196608u);//CALLBACK_FUNCTION
+                    waveOutReset(this.hWaveOut);
+                }
                 for (int j = 0; j < this.waveHdr.Length; j++)
                 {
                     // winmm holds these unmanaged copies, so the callback must read them back and
@@ -252,21 +278,14 @@ namespace mywin32wavOut
                     this.copyWaveHdrToMarshaizedPtr(this.waveHdr[j], ref this.lpWaveHdr[j]);
                     waveOutPrepareHeader(this.hWaveOut, this.lpWaveHdr[j], (uint)Marshal.SizeOf(typeof(win32wavOut.WAVEHDR)));
                 }
+                for (int k = 0; k < this.waveHdr.Length; k++)
+                {
+                    waveOutWrite(this.hWaveOut, this.lpWaveHdr[k], (uint)Marshal.SizeOf(typeof(win32wavOut.WAVEHDR)));
+                }
+                // Cleared only after every header is written, so completions from here on refill and
+                // requeue.
+                this.flgStop = false;
             }
-            else
-            {
-                // On a reused handle, done messages from this reset are skipped by the callback
-                // and do not refill.
-                this.flgStop = true;
-                waveOutReset(this.hWaveOut);
-            }
-            for (int k = 0; k < this.waveHdr.Length; k++)
-            {
-                waveOutWrite(this.hWaveOut, this.lpWaveHdr[k], (uint)Marshal.SizeOf(typeof(win32wavOut.WAVEHDR)));
-            }
-            // Cleared only after every header is written, so completions from here on refill and
-            // requeue.
-            this.flgStop = false;
         }
 
         public win32wavOut.WAVEFORMATEX wfe;
@@ -303,11 +322,11 @@ namespace mywin32wavOut
                 this.waveHdr[j].lpData = System.IntPtr.Zero;
                 this.waveHdr[j].dwBufferLength = 0u;
                 this.waveHdr[j].dwBytesRecorded = 0u;
-                this.waveHdr[j].dwUser = 0u;
+                this.waveHdr[j].dwUser = System.IntPtr.Zero;
                 this.waveHdr[j].dwFlags = 0u;
                 this.waveHdr[j].dwLoops = 0u;
                 this.waveHdr[j].lpNext = System.IntPtr.Zero;
-                this.waveHdr[j].reserved = 0u;
+                this.waveHdr[j].reserved = System.IntPtr.Zero;
             }
             // A name stays null for any device whose caps query fails.
             this.strWaveOutDevices = new string[waveOutGetNumDevs()];
@@ -337,6 +356,11 @@ namespace mywin32wavOut
             }
             for (int i = 0; i < this.lpWaveHdr.Length; i++)
             {
+                if (this.lpWaveHdr[i] != System.IntPtr.Zero)
+                {
+                    // The callback may have replaced the buffer in the unmanaged copy.
+                    this.waveHdr[i] = (win32wavOut.WAVEHDR)Marshal.PtrToStructure(this.lpWaveHdr[i], typeof(win32wavOut.WAVEHDR));
+                }
                 this.releaseLpDataFromWAVEHDR(ref this.waveHdr[i]);
                 if (this.lpWaveHdr[i] != System.IntPtr.Zero)
                 {
@@ -384,18 +408,18 @@ namespace mywin32wavOut
                 System.Runtime.InteropServices.Marshal.Copy(array, 0, whdr.lpData, array.Length);
                 return;
             }
-            if (whdr.dwUser != 0u)//ハンドルが記録されてるのに、データが入れ替わるとき
+            if (whdr.dwUser != System.IntPtr.Zero)//ハンドルが記録されてるのに、データが入れ替わるとき
             {
-                IntPtr intPtr = new IntPtr((long)whdr.dwUser);
+                IntPtr intPtr = whdr.dwUser;
                 GCHandle gchandle = GCHandle.FromIntPtr(intPtr);
                 gchandle.Free();
-                whdr.dwUser = 0u;
+                whdr.dwUser = System.IntPtr.Zero;
             }
             GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc(array, System.Runtime.InteropServices.GCHandleType.Pinned);
             whdr.lpData = gcHandle.AddrOfPinnedObject();
             whdr.dwBufferLength = (uint)array.Length;
-            // The GCHandle is kept in dwUser so it can be freed later; this cuts it to 32 bits.
-            whdr.dwUser = (uint)(int)System.Runtime.InteropServices.GCHandle.ToIntPtr(gcHandle);
+            // The GCHandle is kept in dwUser, which is pointer-sized, so it can be freed later.
+            whdr.dwUser = System.Runtime.InteropServices.GCHandle.ToIntPtr(gcHandle);
         }
 
         private void releaseLpDataFromWAVEHDR(ref win32wavOut.WAVEHDR whdr)
@@ -404,11 +428,11 @@ namespace mywin32wavOut
             {
                 return;
             }
-            IntPtr intPtr = new IntPtr((long)whdr.dwUser);
+            IntPtr intPtr = whdr.dwUser;
             GCHandle gCHandle = GCHandle.FromIntPtr(intPtr);
             gCHandle.Free();
             whdr.lpData = System.IntPtr.Zero;
-            whdr.dwUser = 0u;
+            whdr.dwUser = System.IntPtr.Zero;
             whdr.dwBufferLength = 0u;
         }
 
@@ -416,7 +440,7 @@ namespace mywin32wavOut
         /// Called by winmm on its own thread. While playing, each finished header is refilled and
         /// queued again, so the stream goes on.
         /// </summary>
-        private void WaveOutProcCallback(IntPtr hdrvr, win32wavOut.WaveFormMessage uMsg, int dwUser, IntPtr pWavhdr, int dwParam2)
+        private void WaveOutProcCallback(IntPtr hdrvr, win32wavOut.WaveFormMessage uMsg, IntPtr dwUser, IntPtr pWavhdr, IntPtr dwParam2)
         {
             switch (uMsg)//uMsgはコールバックメッセージ
             {
@@ -439,12 +463,28 @@ namespace mywin32wavOut
                     }
                     else
                     {
-                        //あたらしいデータを取得して再生する。
-                        short[] array = this.m_makeNextData();
-                        // The header is edited through the pointer the driver returned, since that
-                        // memory is the one winmm uses.
-                        this.setLpDataToLPWAVEHDR(pWavhdr, array);
-                        win32wavOut.waveOutWrite(this.hWaveOut, pWavhdr, (uint)Marshal.SizeOf(typeof(win32wavOut.WAVEHDR)));
+                        // No waveOut function may be called inside this callback, so the refill and
+                        // the write run on a pool thread. One that comes after a stop or a play, or
+                        // finds the header queued again, does nothing.
+                        System.Threading.ThreadPool.QueueUserWorkItem(state =>
+                        {
+                            lock (this._locker)
+                            {
+                                if (this.flgStop || ((win32wavOut.WAVEHDR)Marshal.PtrToStructure(pWavhdr, typeof(win32wavOut.WAVEHDR))).dwFlags != 3u)
+                                {
+                                    return;
+                                }
+                                //あたらしいデータを取得して再生する。
+                                short[] array = this.m_makeNextData();
+                                // The header is edited through the pointer the driver returned, since that
+                                // memory is the one winmm uses. It is unprepared meanwhile, as a block of
+                                // another length replaces its buffer.
+                                win32wavOut.waveOutUnprepareHeader(this.hWaveOut, pWavhdr, (uint)Marshal.SizeOf(typeof(win32wavOut.WAVEHDR)));
+                                this.setLpDataToLPWAVEHDR(pWavhdr, array);
+                                win32wavOut.waveOutPrepareHeader(this.hWaveOut, pWavhdr, (uint)Marshal.SizeOf(typeof(win32wavOut.WAVEHDR)));
+                                win32wavOut.waveOutWrite(this.hWaveOut, pWavhdr, (uint)Marshal.SizeOf(typeof(win32wavOut.WAVEHDR)));
+                            }
+                        });
                     }
                     return;
                 case win32wavOut.WaveFormMessage.MM_WOM_CLOSE://前回配信分の終了
