@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
 using System.Windows.Forms;
@@ -136,8 +135,8 @@ namespace myPlaySoundDll
                     {
                         this.wasapiOn = true;
                         myWaveProvider32 mywp32 = new myWaveProvider32();
-                        mywp32.SetWaveFormat(44100, 1);
-                        mywp32.m_makeNextData = (myWaveProvider32.MakeNextData)this.nextWave;
+                        mywp32.SetWaveFormat(samplingFreq, 1);
+                        mywp32.m_makeNextData = this.nextWave;
                         // Exclusive mode, event driven, with iWasapiLatency_ms as the buffer
                         // length; nextWave then returns blocks of that length, e.g. 6 ms gives 264
                         // samples.
@@ -172,13 +171,13 @@ namespace myPlaySoundDll
             {
                 wavio = new mywin32wavOut.win32wavOut(this.wavIO_ShortBuffNum);
                 wavio.m_makeNextData = nextWave;
-                wavio.wfe.wFormatTag = ((ushort)1);
+                wavio.wfe.wFormatTag = (ushort)mywin32wavOut.win32wavOut.WAVE_FORMAT_PCM;
                 wavio.wfe.nChannels = 1;
                 wavio.wfe.wBitsPerSample = 16;
                 wavio.wfe.nBlockAlign = (ushort)(wavio.wfe.nChannels * wavio.wfe.wBitsPerSample / 8);
-                wavio.wfe.nSamplesPerSec = 44100;
+                wavio.wfe.nSamplesPerSec = samplingFreq;
                 
-            	wavio.wfe.nAvgBytesPerSec = (uint)(wavio.wfe.nSamplesPerSec * wavio.wfe.nBlockAlign);
+            	wavio.wfe.nAvgBytesPerSec = wavio.wfe.nSamplesPerSec * wavio.wfe.nBlockAlign;
                 // Must exist before wavio.play(), which pulls wavIO_ShortBuffNum blocks through
                 // nextWave at once.
                 longBuf = new short[(int)(this.longBuffLen_sec * wavio.wfe.nSamplesPerSec)];
@@ -207,7 +206,7 @@ namespace myPlaySoundDll
             if (T == 0)
             { a = 0; localvol = 0; }
             else
-                a = (1.0 / 44100.0) / T;
+                a = (1.0 / samplingFreq) / T;
            
             // Runs over the whole ring under _locker, so nextWave cannot zero a sample between its
             // read and its write here.
@@ -239,15 +238,10 @@ namespace myPlaySoundDll
                 (this.iWasapiLatency_ms*0.001f)
                 :this.shortBuffLen_sec)* samplingFreq);
             short[] data = new short[wavout_bufferLen];
-            bool __lockTaken_1 = false;
-            object _locker = this._locker;
 
-            int i;
-            try
+            lock (this._locker)
             {
-                Monitor.Enter(_locker, ref __lockTaken_1);
-
-                for (i = 0; i < data.Length; i++)
+                for (int i = 0; i < data.Length; i++)
                 {     //    再生位置から data.Length 分を取り出し、取り出した場所はゼロを代入する。
                     data[i] = longBuf[(this.playCount + i) % this.longBuf.Length];
                     this.longBuf[(this.playCount + i) % this.longBuf.Length] = 0;
@@ -256,11 +250,6 @@ namespace myPlaySoundDll
                 // Kept modulo the ring length, so playCount always stays a valid index.
                 this.playCount = (data.Length + this.playCount) % this.longBuf.Length; //playCountを定期にdata.Length分増やす。
 
-            }
-            finally
-            {
-                if (__lockTaken_1)
-                    Monitor.Exit(_locker);
             }
 
             return data;
@@ -316,15 +305,12 @@ namespace myPlaySoundDll
         private void setWavToLongBuffer(ref short[] data)
         {
             long i;
-            long num;
-            long num2;
-            bool __lockTaken_1 = false;
-            object _locker = this._locker;
+            long startCount;
+            long mixed;
             int wavout_bufferLen = 0;
-            try
+            lock (this._locker)
             {
-                Monitor.Enter(_locker, ref __lockTaken_1);
-                num = playCount;
+                startCount = playCount;
 
                 if (this.wasapiOn)
                 {
@@ -354,46 +340,41 @@ namespace myPlaySoundDll
                 for (i = 0L; i < wavout_bufferLen; i++)
                 {
                     // Adding in long keeps the sum from wrapping before it is clamped.
-                    num2 = (long)(longBuf[(num + i) % longBuf.Length] +
+                    mixed = (long)(longBuf[(startCount + i) % longBuf.Length] +
                         data[i] * soundVolume);
-                    if (num2 >= 32767L)
+                    if (mixed >= 32767L)
                     {
-                        num2 = 32767L;
+                        mixed = 32767L;
                     }
-                    if (num2 <= -32768)
+                    if (mixed <= -32768)
                     {
-                        num2 = -32768L;
+                        mixed = -32768L;
                     }
 
-                    longBuf[(num + i) % longBuf.Length] = (short)num2;
+                    longBuf[(startCount + i) % longBuf.Length] = (short)mixed;
                     //出力データを上書きしている。
                 }
 
 
             }
-            finally
-            {
-                if (__lockTaken_1)
-                { Monitor.Exit(_locker); }
-            }
 
-            // Uses num, the position taken under the lock, so the tail keeps aligned with the
+            // Uses startCount, the position taken under the lock, so the tail keeps aligned with the
             // head. A clip longer than the ring wraps onto its own start.
             for (i = wavout_bufferLen; i < data.Length; i++)
             {
                 
-                num2 = (long)(longBuf[(num + i) % longBuf.Length] +
+                mixed = (long)(longBuf[(startCount + i) % longBuf.Length] +
                         data[i] * this.soundVolume);
-                if (num2 >= 32767L)
+                if (mixed >= 32767L)
                 {
-                    num2 = 32767L;
+                    mixed = 32767L;
                 }
-                if (num2 <= -32768)
+                if (mixed <= -32768)
                 {
-                    num2 = -32768L;
+                    mixed = -32768L;
                 }
 
-                longBuf[(num + i) % longBuf.Length] = (short)num2;
+                longBuf[(startCount + i) % longBuf.Length] = (short)mixed;
                 //出力データを上書きしている。
             }
             
@@ -416,15 +397,15 @@ namespace myPlaySoundDll
                 fileStream.Read(wavBinaryArray, 0, (int)(fileStream.Length));
                 // Closed at once, so a file too short for the checks below is not left open.
                 fileStream.Close();
-                long num = 0L;
+                long pos = 0;
 
 
 
 
-                char[] array = "RIFF".ToCharArray();
+                char[] chunkId = "RIFF".ToCharArray();
                 for (int i = 0; i < 4; i++)
                 {
-                    if (wavBinaryArray[num + i] != (byte)array[i])//最初の4文字が"RIFF"じゃない。
+                    if (wavBinaryArray[pos + i] != (byte)chunkId[i])//最初の4文字が"RIFF"じゃない。
                     {
                         MessageBox.Show("WAVEファイルエラー\nRIFFファイルではないようです。");
                         fileStream.Close();
@@ -433,11 +414,11 @@ namespace myPlaySoundDll
                 }
 
 
-                num += (long)8;
-                array = "WAVE".ToCharArray();//WAVE文字確認
+                pos += 8;
+                chunkId = "WAVE".ToCharArray();//WAVE文字確認
                 for (int j = 0; j < 4; j++)
                 {
-                    if (wavBinaryArray[num + j] != (byte)array[j])//8文字目以降の4文字が"WAVE"じゃなかったら
+                    if (wavBinaryArray[pos + j] != (byte)chunkId[j])//8文字目以降の4文字が"WAVE"じゃなかったら
                     {
                         MessageBox.Show("WAVEファイルエラー\nWAVEファイルではないようです。");
                         fileStream.Close();
@@ -445,11 +426,11 @@ namespace myPlaySoundDll
                     }
                 }
 
-                num += (long)4;
-                array = "fmt ".ToCharArray();//fmt 文字確認
+                pos += 4;
+                chunkId = "fmt ".ToCharArray();//fmt 文字確認
                 for (int k = 0; k < 4; k++)
                 {
-                    if (wavBinaryArray[num + k] != (byte)array[k])//12文字目以降の4文字が"fmt "じゃなかったら
+                    if (wavBinaryArray[pos + k] != (byte)chunkId[k])//12文字目以降の4文字が"fmt "じゃなかったら
                     {
                         MessageBox.Show("WAVEファイルエラー\nfmtが確認できません。");
                         fileStream.Close();
@@ -457,49 +438,48 @@ namespace myPlaySoundDll
                     }
                 }
 
-                num += (long)4;
-                int num2 = 0;
+                pos += 4;
                 // The fmt size is kept so that bytes past the 16 read here can be skipped.
-                num2 = BitConverter.ToInt32(wavBinaryArray, (int)num);//16文字目以降の4バイト分がfmtチャンクのサイズ。
-                num += (long)4;
+                int fmtChunkSize = BitConverter.ToInt32(wavBinaryArray, (int)pos);//16文字目以降の4バイト分がfmtチャンクのサイズ。
+                pos += 4;
 
-                fmt.wFormatTag = (ushort)BitConverter.ToInt16(wavBinaryArray, (int)num);//fmtチャンク開始後4バイト目以降の2バイトが、wFormatTagに相当する。
-                num += (long)2;
-                fmt.nChannels = (ushort)BitConverter.ToInt16(wavBinaryArray, (int)num);
-                num += (long)2;
-                fmt.nSamplesPerSec = (uint)BitConverter.ToInt32(wavBinaryArray, (int)num);
-                num += (long)4;
-                fmt.nAvgBytesPerSec = (uint)BitConverter.ToInt32(wavBinaryArray, (int)num);
-                num += (long)4;
-                fmt.nBlockAlign = (ushort)BitConverter.ToInt16(wavBinaryArray, (int)num);
-                num += (long)2;
-                fmt.wBitsPerSample = (ushort)BitConverter.ToInt16(wavBinaryArray, (int)num);
-                num += (long)2;
+                fmt.wFormatTag = (ushort)BitConverter.ToInt16(wavBinaryArray, (int)pos);//fmtチャンク開始後4バイト目以降の2バイトが、wFormatTagに相当する。
+                pos += 2;
+                fmt.nChannels = (ushort)BitConverter.ToInt16(wavBinaryArray, (int)pos);
+                pos += 2;
+                fmt.nSamplesPerSec = (uint)BitConverter.ToInt32(wavBinaryArray, (int)pos);
+                pos += 4;
+                fmt.nAvgBytesPerSec = (uint)BitConverter.ToInt32(wavBinaryArray, (int)pos);
+                pos += 4;
+                fmt.nBlockAlign = (ushort)BitConverter.ToInt16(wavBinaryArray, (int)pos);
+                pos += 2;
+                fmt.wBitsPerSample = (ushort)BitConverter.ToInt16(wavBinaryArray, (int)pos);
+                pos += 2;
                 fmt.cbSize = 0;
                 // Only mono PCM passes here; sample rate and bit depth are checked by the caller.
-                if (fmt.nChannels != 1 || fmt.wFormatTag != 1)
+                if (fmt.nChannels != 1 || fmt.wFormatTag != mywin32wavOut.win32wavOut.WAVE_FORMAT_PCM)
                 {
                     MessageBox.Show("読み込みエラー\nこのソフトでは、モノラル,16bit,PCMのWavファイル,のみ扱えます。");
                 }
                 else
                 {
-                    num += (long)num2 - 16L;
+                    pos += fmtChunkSize - 16L;
 
-                    array = "data".ToCharArray();
+                    chunkId = "data".ToCharArray();
                     bool isDATA_Chunck_Match = false;
-                    // Scans one byte at a time for "data"; num ends one byte past the match, which
+                    // Scans one byte at a time for "data"; pos ends one byte past the match, which
                     // the +3 below accounts for.
-                    while (num < (long)wavBinaryArray.Length - 10L && !isDATA_Chunck_Match)
+                    while (pos < wavBinaryArray.Length - 10 && !isDATA_Chunck_Match)
                     {
                         isDATA_Chunck_Match = true;
                         for (int l = 0; l < 4; l++)
                         {
-                            if (wavBinaryArray[(int)((uint)num + (uint)l)] != (byte)array[l])
+                            if (wavBinaryArray[pos + l] != (byte)chunkId[l])
                             {
                                 isDATA_Chunck_Match = false;
                             }
                         }
-                        num += (long)1;
+                        pos += 1;
                     }
                     if (!isDATA_Chunck_Match)
                     {
@@ -507,10 +487,10 @@ namespace myPlaySoundDll
                     }
                     else
                     {
-                        num += (long)3;
-                        long dataChunkBytes = System.BitConverter.ToInt32(wavBinaryArray, (int)num);
-                        num += (long)4;
-                        long availableBytes = (long)wavBinaryArray.Length - num;
+                        pos += 3;
+                        long dataChunkBytes = BitConverter.ToInt32(wavBinaryArray, (int)pos);
+                        pos += 4;
+                        long availableBytes = wavBinaryArray.Length - pos;
                         // A negative or too-large data size is cut to the bytes actually in the
                         // file.
                         if (dataChunkBytes < 0L || dataChunkBytes > availableBytes)
@@ -524,7 +504,7 @@ namespace myPlaySoundDll
 
                         for (int m = 0; m < data.Length; m++)
                         {
-                            data[m] = System.BitConverter.ToInt16(wavBinaryArray, m * 2 + (int)num);
+                            data[m] = BitConverter.ToInt16(wavBinaryArray, m * 2 + (int)pos);
                         }
                         label = System.IO.Path.GetFileName(fileStream.Name);
                         fileStream.Close();
