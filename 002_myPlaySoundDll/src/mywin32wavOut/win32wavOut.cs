@@ -15,7 +15,7 @@ namespace mywin32wavOut
         /// <summary>
         /// Starts on the wave mapper until changeDevice picks a device.
         /// </summary>
-        private uint selectedDevice = 0xffffffff;//WAVE_MAPPERと同じ数値
+        private uint selectedDevice = WAVE_MAPPER;
 
         public const uint WAVE_MAPPER = 4294967295u;
         public const uint WAVE_FORMAT_PCM = 1u;
@@ -174,9 +174,9 @@ namespace mywin32wavOut
             if (this.isFirst)
             {
                 this.m_makeNextData = nextWaveData;
-                wfe.wFormatTag = (ushort)1;
-                wfe.nChannels = (ushort)1;
-                wfe.wBitsPerSample = (ushort)16;
+                wfe.wFormatTag = (ushort)WAVE_FORMAT_PCM;
+                wfe.nChannels = 1;
+                wfe.wBitsPerSample = 16;
                 wfe.nBlockAlign = (ushort)(wfe.nChannels * wfe.wBitsPerSample / 8);
                 wfe.nSamplesPerSec = 44100;
                 wfe.nAvgBytesPerSec = wfe.nSamplesPerSec * wfe.nBlockAlign;
@@ -208,7 +208,7 @@ namespace mywin32wavOut
                 this.flgBusy = true;
                 this.flgStop = true;
                 waveOutReset(this.hWaveOut);
-                if (this.hWaveOut == System.IntPtr.Zero || Array.TrueForAll(this.lpWaveHdr, p => ((win32wavOut.WAVEHDR)Marshal.PtrToStructure(p, typeof(win32wavOut.WAVEHDR))).dwFlags == 3u))
+                if (this.hWaveOut == System.IntPtr.Zero || Array.TrueForAll(this.lpWaveHdr, p => ((win32wavOut.WAVEHDR)Marshal.PtrToStructure(p, typeof(win32wavOut.WAVEHDR))).dwFlags == (uint)(WHDR_FLG.WHDR_DONE | WHDR_FLG.WHDR_PREPARED)))
                 {
                     this.flgBusy = false;
                 }
@@ -266,9 +266,9 @@ namespace mywin32wavOut
                 if (this.hWaveOut == System.IntPtr.Zero)
                 {
                     this.m_BufferProc = new win32wavOut.WaveOutProc(this.WaveOutProcCallback);
-                    // 196608 is CALLBACK_FUNCTION (0x30000). The delegate is kept in m_BufferProc so
-                    // it is not collected while winmm still calls it.
-                    waveOutOpen(ref this.hWaveOut, this.selectedDevice, ref this.wfe, this.m_BufferProc, System.IntPtr.Zero, 196608u);//CALLBACK_FUNCTION
+                    // The delegate is kept in m_BufferProc so it is not collected while winmm still
+                    // calls it.
+                    waveOutOpen(ref this.hWaveOut, this.selectedDevice, ref this.wfe, this.m_BufferProc, System.IntPtr.Zero, (uint)CallBack.CALLBACK_FUNCTION);
                     waveOutReset(this.hWaveOut);
                 }
                 for (int j = 0; j < this.waveHdr.Length; j++)
@@ -338,7 +338,7 @@ namespace mywin32wavOut
                 win32wavOut.MMRESULT mmr = win32wavOut.waveOutGetDevCaps(i, ref woc, (uint)Marshal.SizeOf(woc));
                 if (mmr == MMRESULT.MMSYSERR_NOERROR)
                 {
-                    this.strWaveOutDevices[i] = woc.szPname.ToString();
+                    this.strWaveOutDevices[i] = woc.szPname;
                 }
             }
         }
@@ -382,8 +382,7 @@ namespace mywin32wavOut
 
         private void setLpDataToLPWAVEHDR(IntPtr lpwhdr, short[] data)
         {
-            win32wavOut.WAVEHDR whdr = new win32wavOut.WAVEHDR();
-            whdr = (win32wavOut.WAVEHDR)System.Runtime.InteropServices.Marshal.PtrToStructure(lpwhdr, typeof(win32wavOut.WAVEHDR));
+            win32wavOut.WAVEHDR whdr = (win32wavOut.WAVEHDR)System.Runtime.InteropServices.Marshal.PtrToStructure(lpwhdr, typeof(win32wavOut.WAVEHDR));
             this.setLpDataToWAVEHDR(ref whdr, data);
             System.Runtime.InteropServices.Marshal.StructureToPtr(whdr, lpwhdr, false);
         }
@@ -393,31 +392,28 @@ namespace mywin32wavOut
         /// </summary>
         private void setLpDataToWAVEHDR(ref win32wavOut.WAVEHDR whdr, short[] data)
         {
-            byte[] array = new byte[data.Length * 2];
-            int i;
-            for (i = 0; i < data.Length; i++)
+            byte[] byteData = new byte[data.Length * 2];
+            for (int i = 0; i < data.Length; i++)
             {
                 byte[] bytes = BitConverter.GetBytes(data[i]);
-                array[2 * i] = bytes[0];
-                array[2 * i + 1] = bytes[1];
+                byteData[2 * i] = bytes[0];
+                byteData[2 * i + 1] = bytes[1];
             }
             // The copy goes into the array that is already pinned, so the device sees the new
             // samples at the same address.
-            if ((ulong)whdr.dwBufferLength == (ulong)((long)array.Length))//抽出データに変化がないとき
+            if (whdr.dwBufferLength == byteData.Length)//抽出データに変化がないとき
             {
-                System.Runtime.InteropServices.Marshal.Copy(array, 0, whdr.lpData, array.Length);
+                System.Runtime.InteropServices.Marshal.Copy(byteData, 0, whdr.lpData, byteData.Length);
                 return;
             }
             if (whdr.dwUser != System.IntPtr.Zero)//ハンドルが記録されてるのに、データが入れ替わるとき
             {
-                IntPtr intPtr = whdr.dwUser;
-                GCHandle gchandle = GCHandle.FromIntPtr(intPtr);
-                gchandle.Free();
+                GCHandle.FromIntPtr(whdr.dwUser).Free();
                 whdr.dwUser = System.IntPtr.Zero;
             }
-            GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc(array, System.Runtime.InteropServices.GCHandleType.Pinned);
+            GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc(byteData, System.Runtime.InteropServices.GCHandleType.Pinned);
             whdr.lpData = gcHandle.AddrOfPinnedObject();
-            whdr.dwBufferLength = (uint)array.Length;
+            whdr.dwBufferLength = (uint)byteData.Length;
             // The GCHandle is kept in dwUser, which is pointer-sized, so it can be freed later.
             whdr.dwUser = System.Runtime.InteropServices.GCHandle.ToIntPtr(gcHandle);
         }
@@ -428,9 +424,7 @@ namespace mywin32wavOut
             {
                 return;
             }
-            IntPtr intPtr = whdr.dwUser;
-            GCHandle gCHandle = GCHandle.FromIntPtr(intPtr);
-            gCHandle.Free();
+            GCHandle.FromIntPtr(whdr.dwUser).Free();
             whdr.lpData = System.IntPtr.Zero;
             whdr.dwUser = System.IntPtr.Zero;
             whdr.dwBufferLength = 0u;
@@ -447,16 +441,15 @@ namespace mywin32wavOut
                 case win32wavOut.WaveFormMessage.MM_WOM_DONE:
                     if (this.flgStop)
                     {
-                        bool flag = false;
+                        bool flgRemain = false;
                         for (int i = 0; i < this.waveHdr.Length; i++)
                         {
                             this.waveHdr[i] = (win32wavOut.WAVEHDR)System.Runtime.InteropServices.Marshal.PtrToStructure(this.lpWaveHdr[i], typeof(win32wavOut.WAVEHDR));
-                            // 3 is WHDR_DONE | WHDR_PREPARED, which means the header is back from
-                            // the driver.
-                            if (this.waveHdr[i].dwFlags != 3u)//まだ手が残ってるかな？
-                            { flag = true; }
+                            // WHDR_DONE | WHDR_PREPARED means the header is back from the driver.
+                            if (this.waveHdr[i].dwFlags != (uint)(WHDR_FLG.WHDR_DONE | WHDR_FLG.WHDR_PREPARED))//まだ手が残ってるかな？
+                            { flgRemain = true; }
                         }
-                        if (!flag)//全部終わったなら
+                        if (!flgRemain)//全部終わったなら
                         {
                             this.flgBusy = false;//再びリセットできる
                         }
@@ -470,17 +463,17 @@ namespace mywin32wavOut
                         {
                             lock (this._locker)
                             {
-                                if (this.flgStop || ((win32wavOut.WAVEHDR)Marshal.PtrToStructure(pWavhdr, typeof(win32wavOut.WAVEHDR))).dwFlags != 3u)
+                                if (this.flgStop || ((win32wavOut.WAVEHDR)Marshal.PtrToStructure(pWavhdr, typeof(win32wavOut.WAVEHDR))).dwFlags != (uint)(WHDR_FLG.WHDR_DONE | WHDR_FLG.WHDR_PREPARED))
                                 {
                                     return;
                                 }
                                 //あたらしいデータを取得して再生する。
-                                short[] array = this.m_makeNextData();
+                                short[] data = this.m_makeNextData();
                                 // The header is edited through the pointer the driver returned, since that
                                 // memory is the one winmm uses. It is unprepared meanwhile, as a block of
                                 // another length replaces its buffer.
                                 win32wavOut.waveOutUnprepareHeader(this.hWaveOut, pWavhdr, (uint)Marshal.SizeOf(typeof(win32wavOut.WAVEHDR)));
-                                this.setLpDataToLPWAVEHDR(pWavhdr, array);
+                                this.setLpDataToLPWAVEHDR(pWavhdr, data);
                                 win32wavOut.waveOutPrepareHeader(this.hWaveOut, pWavhdr, (uint)Marshal.SizeOf(typeof(win32wavOut.WAVEHDR)));
                                 win32wavOut.waveOutWrite(this.hWaveOut, pWavhdr, (uint)Marshal.SizeOf(typeof(win32wavOut.WAVEHDR)));
                             }
