@@ -492,7 +492,7 @@ namespace SetHeartyCalibration
                     ts = "click";
                     break;
             }
-            ComOpFile.SetValue("StartTiming", (object)ts);
+            ComOpFile.SetValue("StartTiming", ts);
             ts = "no";
             switch (EdgePoint)
             {
@@ -533,7 +533,7 @@ namespace SetHeartyCalibration
                     ts = "tb7";
                     break;
             }
-            ComOpFile.SetValue("EdgePoint", (object)ts);
+            ComOpFile.SetValue("EdgePoint", ts);
             ts = "9";
             switch (InnerPoint)
             {
@@ -550,7 +550,7 @@ namespace SetHeartyCalibration
                     ts = "25";
                     break;
             }
-            ComOpFile.SetValue("InnerPoint", (object)ts);
+            ComOpFile.SetValue("InnerPoint", ts);
             ComOpFile.SetValue("UseGuideLine", mUseGuideLine);
             ComOpFile.SetValue("ClickNinsikiInterval", mClickNinsikiInterval);
             ComOpFile.SetValue("PositioningEndClickCount", mPositioningEndClickCount);
@@ -566,7 +566,7 @@ namespace SetHeartyCalibration
                 }
                 vs += Path.GetFileNameWithoutExtension(o.FileName);
             }
-            ComOpFile.SetValue("UsedCalibrationImageFiles", (object)vs);
+            ComOpFile.SetValue("UsedCalibrationImageFiles", vs);
             ComOpFile.SetValue("CalibrationPointSize", CalibrationPointSize);
             ComOpFile.SetValue("MoveInterval", mMoveInterval);
             ComOpFile.SetValue("RoutateCount", mRoutateCount);

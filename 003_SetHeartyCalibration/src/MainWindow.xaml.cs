@@ -96,9 +96,9 @@ namespace SetHeartyCalibration
             {
                 // The file goes to the desktop under the name typed in the dialog, with ".calData"
                 // appended.
-                string Description = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
+                string DesktopPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
 
-                this.OptionData.Save(Description + "\\" + cInputName.RetString + ".calData");
+                this.OptionData.Save(DesktopPath + "\\" + cInputName.RetString + ".calData");
             }
         }
 
