@@ -208,7 +208,7 @@ namespace mywin32wavOut
                 this.flgBusy = true;
                 this.flgStop = true;
                 waveOutReset(this.hWaveOut);
-                if (this.hWaveOut == System.IntPtr.Zero || Array.TrueForAll(this.lpWaveHdr, p => ((win32wavOut.WAVEHDR)Marshal.PtrToStructure(p, typeof(win32wavOut.WAVEHDR))).dwFlags == (uint)(WHDR_FLG.WHDR_DONE | WHDR_FLG.WHDR_PREPARED)))
+                if (this.hWaveOut == System.IntPtr.Zero || this.isAllHeaderDone())
                 {
                     this.flgBusy = false;
                 }
@@ -431,6 +431,22 @@ namespace mywin32wavOut
         }
 
         /// <summary>
+        /// Reads every header back from its unmanaged copy; true when each one is back from the
+        /// driver (WHDR_DONE | WHDR_PREPARED).
+        /// </summary>
+        private bool isAllHeaderDone()
+        {
+            bool flgRemain = false;
+            for (int i = 0; i < this.waveHdr.Length; i++)
+            {
+                this.waveHdr[i] = (win32wavOut.WAVEHDR)System.Runtime.InteropServices.Marshal.PtrToStructure(this.lpWaveHdr[i], typeof(win32wavOut.WAVEHDR));
+                if (this.waveHdr[i].dwFlags != (uint)(WHDR_FLG.WHDR_DONE | WHDR_FLG.WHDR_PREPARED))//まだ手が残ってるかな？
+                { flgRemain = true; }
+            }
+            return !flgRemain;
+        }
+
+        /// <summary>
         /// Called by winmm on its own thread. While playing, each finished header is refilled and
         /// queued again, so the stream goes on.
         /// </summary>
@@ -441,15 +457,7 @@ namespace mywin32wavOut
                 case win32wavOut.WaveFormMessage.MM_WOM_DONE:
                     if (this.flgStop)
                     {
-                        bool flgRemain = false;
-                        for (int i = 0; i < this.waveHdr.Length; i++)
-                        {
-                            this.waveHdr[i] = (win32wavOut.WAVEHDR)System.Runtime.InteropServices.Marshal.PtrToStructure(this.lpWaveHdr[i], typeof(win32wavOut.WAVEHDR));
-                            // WHDR_DONE | WHDR_PREPARED means the header is back from the driver.
-                            if (this.waveHdr[i].dwFlags != (uint)(WHDR_FLG.WHDR_DONE | WHDR_FLG.WHDR_PREPARED))//まだ手が残ってるかな？
-                            { flgRemain = true; }
-                        }
-                        if (!flgRemain)//全部終わったなら
+                        if (this.isAllHeaderDone())//全部終わったなら
                         {
                             this.flgBusy = false;//再びリセットできる
                         }
